@@ -41,7 +41,7 @@ namespace EndingCompare
             string oldDirPath = "";
 
             DirectoryInfo childDirCheck = new DirectoryInfo(dataPath);
-            DirectoryInfo[] internalDirs = childDirCheck.GetDirectories();
+            DirectoryInfo[] internalDirs = childDirCheck.GetDirectories().OrderBy(d => d.Name).ToArray();
 
             //基礎版のデータパスが未設定の場合
             if (oldDataPath == "")
@@ -53,10 +53,10 @@ namespace EndingCompare
                     if (internalDirs[i].FullName.Contains(newDataPath))
                     {
                         oldDirPath = internalDirs[i - 1].FullName;
-                        dirs = oldDirPath.Split(new char[] { '\\' });
+                        dirs = oldDirPath.Split(new char[] { Path.DirectorySeparatorChar });
 
                         dirlen = dirs.Length;
-                        oldDataPath = oldDirPath.Split(new char[] { '\\' })[dirlen - 1];
+                        oldDataPath = oldDirPath.Split(new char[] { Path.DirectorySeparatorChar })[dirlen - 1];
                     }
                 }
             }
@@ -82,25 +82,25 @@ namespace EndingCompare
             // happen, for example, when different name splits concatenate to the same string.
             foreach (DirectoryInfo layer0_1 in layer1_1)
             {
-                dirs = layer0_1.FullName.Split(new char[] { '\\' });
+                dirs = layer0_1.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                 dirlen = dirs.Length;
-                names = layer0_1.FullName.Split(new char[] { '\\' });
+                names = layer0_1.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                 filenameOld = names[dirlen - 1];
                 dic1.Add(filenameOld, filenameOld);
 
                 foreach (DirectoryInfo layer1_1in in layer0_1.GetDirectories())
                 {
-                    dirs = layer1_1in.FullName.Split(new char[] { '\\' });
+                    dirs = layer1_1in.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                     dirlen = dirs.Length;
-                    names = layer1_1in.FullName.Split(new char[] { '\\' });
+                    names = layer1_1in.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                     filenameNew = names[dirlen - 1];
                     dic1.Add(filenameOld + filenameNew, filenameNew);
 
                     foreach (FileInfo fi in layer1_1in.GetFiles())
                     {
-                        dirs = fi.FullName.Split(new char[] { '\\' });
+                        dirs = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                         dirlen = dirs.Length;
-                        files_old = fi.FullName.Split(new char[] { '\\' });
+                        files_old = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                         string imageNameOld = files_old[dirlen - 1];
                         string fileExtensionOld = fi.Extension.ToLower();
 
@@ -124,27 +124,27 @@ namespace EndingCompare
 
             foreach (DirectoryInfo layer0_2 in layer1_2)
             {
-                dirs = layer0_2.FullName.Split(new char[] { '\\' });
+                dirs = layer0_2.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                 dirlen = dirs.Length;
-                names = layer0_2.FullName.Split(new char[] { '\\' });
+                names = layer0_2.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                 filenameOld = names[dirlen - 1];
 
                 if (dic1.ContainsKey(filenameOld) == true)
                 {
                     foreach (DirectoryInfo layer1_2in in layer0_2.GetDirectories())
                     {
-                        dirs = layer1_2in.FullName.Split(new char[] { '\\' });
+                        dirs = layer1_2in.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                         dirlen = dirs.Length;
-                        names = layer1_2in.FullName.Split(new char[] { '\\' });
+                        names = layer1_2in.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                         filenameNew = names[dirlen - 1];
 
                         if (dic1.ContainsKey(filenameOld + filenameNew) == true)
                         {
                             foreach (FileInfo fi in layer1_2in.GetFiles())
                             {
-                                dirs = fi.FullName.Split(new char[] { '\\' });
+                                dirs = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                                 dirlen = dirs.Length;
-                                files_new = fi.FullName.Split(new char[] { '\\' });
+                                files_new = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                                 string imageNameNew = files_new[dirlen - 1];
 
                                 //*_diff.png、*_diff.jpgは削除する
@@ -158,9 +158,9 @@ namespace EndingCompare
                             // files are not visited.
                             foreach (FileInfo fi in layer1_2in.GetFiles())
                             {
-                                dirs = fi.FullName.Split(new char[] { '\\' });
+                                dirs = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                                 dirlen = dirs.Length;
-                                files_new = fi.FullName.Split(new char[] { '\\' });
+                                files_new = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                                 string imageNameNew = files_new[dirlen - 1];
 
                                 // An image is compared only when the old run has the same folder,
