@@ -594,9 +594,9 @@ namespace EndingCompare
                     Thread.Sleep(1000);
                     SendKeys.SendWait("{ENTER}");
                     Thread.Sleep(120000);
-                    SendKeys.SendWait("%{F}");
+                    SendKeys.SendWait("%F");
                     Thread.Sleep(1500);
-                    SendKeys.SendWait("{O}");
+                    SendKeys.SendWait("O");
                     Thread.Sleep(1500);
                     SendKeys.SendWait("{END}");
                     Thread.Sleep(1500);
