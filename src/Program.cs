@@ -47,10 +47,11 @@ namespace EndingCompare
             if (oldDataPath == "")
             {
                 // With no old run given, the old run is the directory listed just before the one
-                // whose path contains newDataPath. Its last path segment becomes oldDataPath.
+                // named newDataPath. Its last path segment becomes oldDataPath. The first run has
+                // none, and nothing is compared.
                 for (int i = 0; i < internalDirs.Length; i++)
                 {
-                    if (internalDirs[i].FullName.Contains(newDataPath))
+                    if (i > 0 && internalDirs[i].Name == newDataPath)
                     {
                         oldDirPath = internalDirs[i - 1].FullName;
                         dirs = oldDirPath.Split(new char[] { Path.DirectorySeparatorChar });
@@ -67,7 +68,7 @@ namespace EndingCompare
             }
 
             DirectoryInfo dir2 = new DirectoryInfo(dataPath + newDataPath);
-            if (!dir2.Exists)
+            if (!dir2.Exists || oldDirPath == "")
             {
                 return;
             }
@@ -175,13 +176,13 @@ namespace EndingCompare
                                     //strDiffOldFilePath
 
                                     string strNewFilePath = fi.FullName;
-                                    // The old path replaces every occurrence of newDataPath in the
-                                    // full path with oldDataPath.
-                                    string strOldFilePath = fi.FullName.Replace(newDataPath,oldDataPath);
+                                    // The old path is the new one with the new run's folder
+                                    // swapped for the old run's.
+                                    string strOldFilePath = dir1.FullName + fi.FullName.Substring(dir2.FullName.Length);
                                     // For example, shot.png becomes shot_diff.png in the same
                                     // folder.
-                                    filenameDiffNew = fi.FullName.Replace(fi.Extension,"_diff"+fi.Extension);
-                                    string strDiffOldFilePath = filenameDiffNew.Replace(newDataPath,oldDataPath);
+                                    filenameDiffNew = fi.FullName.Remove(fi.FullName.Length - fi.Extension.Length) + "_diff" + fi.Extension;
+                                    string strDiffOldFilePath = dir1.FullName + filenameDiffNew.Substring(dir2.FullName.Length);
 
                                     bool bResult;
                                     // Only the exact string "true" selects the merge-tool
@@ -298,7 +299,7 @@ namespace EndingCompare
                 int bytes2 = bmpData2.Stride * height2;
                 // Rounds the byte count up to a multiple of 3, so the buffer always holds a whole
                 // number of 3-byte pixels. For example, a stride of 10 and a height of 5 give 50
-                // bytes; 50 % 3 is 2, so 51 bytes are allocated and copied.
+                // bytes; 50 % 3 is 2, so 51 bytes are allocated and the bitmap's 50 are copied.
                 switch (bytes1 % 3)
                 {
                     case 1:
@@ -330,10 +331,14 @@ namespace EndingCompare
                         break;
                 }
                 byte[] BGRValues1 = new byte[bytes1];
-                System.Runtime.InteropServices.Marshal.Copy(ptr1, BGRValues1, 0, bytes1);
+                System.Runtime.InteropServices.Marshal.Copy(ptr1, BGRValues1, 0, bmpData1.Stride * height1);
                 IntPtr ptr2 = bmpData2.Scan0;
                 byte[] BGRValues2 = new byte[bytes2];
-                System.Runtime.InteropServices.Marshal.Copy(ptr2, BGRValues2, 0, bytes2);
+                System.Runtime.InteropServices.Marshal.Copy(ptr2, BGRValues2, 0, bmpData2.Stride * height2);
+                b1.UnlockBits(bmpData1);
+                b2.UnlockBits(bmpData2);
+                b1.Dispose();
+                b2.Dispose();
                 bool A = false;
                 int split_start = 1;
                 int split_end = 1;
@@ -351,14 +356,14 @@ namespace EndingCompare
                 for (int y = 0; y < height; y++)
                 {
                     // x is a byte offset within the row, not a pixel column. It steps 3 bytes per
-                    // 24bpp pixel and runs to Stride, so the padding at the end of each row is
-                    // also compared. For example, a 3-pixel row is 9 bytes of data in a 12-byte
-                    // stride.
-                    for (int x = 0; x < bmpData1.Stride; x = x + 3)
+                    // 24bpp pixel within the narrower Stride, so the padding at the end of each row
+                    // is also compared in whole 3 bytes. For example, a 3-pixel row is 9 bytes of
+                    // data in a 12-byte stride.
+                    for (int x = 0; x + 2 < Math.Min(bmpData1.Stride, bmpData2.Stride); x = x + 3)
                     {
-                        if (BGRValues1[y * bmpData1.Stride + x] != BGRValues2[y * bmpData1.Stride + x] ||
-                            BGRValues1[y * bmpData1.Stride + x + 1] != BGRValues2[y * bmpData1.Stride + x + 1] ||
-                            BGRValues1[y * bmpData1.Stride + x + 2] != BGRValues2[y * bmpData1.Stride + x + 2])
+                        if (BGRValues1[y * bmpData1.Stride + x] != BGRValues2[y * bmpData2.Stride + x] ||
+                            BGRValues1[y * bmpData1.Stride + x + 1] != BGRValues2[y * bmpData2.Stride + x + 1] ||
+                            BGRValues1[y * bmpData1.Stride + x + 2] != BGRValues2[y * bmpData2.Stride + x + 2])
                         {
                             diffNum++;
                             A = true;
@@ -389,8 +394,8 @@ namespace EndingCompare
                 }
                 // Rows past the shorter image's height are marked as differing, reusing the byte
                 // range of the last recorded row. This step reads the last triple in the list, so
-                // it needs at least one row to have been recorded.
-                if (height1 > height2)
+                // it is skipped when no row was recorded.
+                if (height1 > height2 && diffList1.Count > 0)
                 {
                     int prev_y = diffList1[diffList1.Count - 3];
                     int prev_split_start = diffList1[diffList1.Count - 2];
@@ -402,7 +407,7 @@ namespace EndingCompare
                         diffList1.Add(prev_split_end);
                     }
                 }
-                else if (height1 < height2)
+                else if (height1 < height2 && diffList2.Count > 0)
                 {
                     int prev_y = diffList2[diffList2.Count - 3];
                     int prev_split_start = diffList2[diffList2.Count - 2];
@@ -507,10 +512,19 @@ namespace EndingCompare
                         break;
                 }
                 byte[] BGRValues1 = new byte[bytes1];
-                System.Runtime.InteropServices.Marshal.Copy(ptr1, BGRValues1, 0, bytes1);
+                System.Runtime.InteropServices.Marshal.Copy(ptr1, BGRValues1, 0, bmpData1.Stride * height1);
                 IntPtr ptr2 = bmpData2.Scan0;
                 byte[] BGRValues2 = new byte[bytes2];
-                System.Runtime.InteropServices.Marshal.Copy(ptr2, BGRValues2, 0, bytes2);
+                System.Runtime.InteropServices.Marshal.Copy(ptr2, BGRValues2, 0, bmpData2.Stride * height2);
+
+                // Copies the buffers back, unlocks and disposes of both bitmaps once they are read.
+                Marshal.Copy(BGRValues1, 0, ptr1, bmpData1.Stride * height1);
+                b1.UnlockBits(bmpData1);
+                b1.Dispose();
+
+                Marshal.Copy(BGRValues2, 0, ptr2, bmpData2.Stride * height2);
+                b2.UnlockBits(bmpData2);
+                b2.Dispose();
 
                 string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
 
@@ -708,13 +722,6 @@ namespace EndingCompare
                 {
                     return true;
                 }
-
-                // Copies the buffers back and unlocks both bitmaps before the results are printed.
-                Marshal.Copy(BGRValues1, 0, ptr1, bytes1);
-                b1.UnlockBits(bmpData1);
-
-                Marshal.Copy(BGRValues2, 0, ptr2, bytes2);
-                b2.UnlockBits(bmpData2);
 
                 Console.WriteLine("splitStart");
                 Console.WriteLine(img1);

@@ -96,6 +96,8 @@ namespace EndingCompare
 
             Assert.Contains(Lines("splitStart", root + "run2/menu/page1/shot.png", "#4", "#24", "#3", "#0", "#21", "#4", "#0", "#21"), output);
             Assert.EndsWith(Lines("splitEnd", "shot.png,NG"), output);
+            // The first run has no run before it.
+            Assert.Equal("", Output(() => Program.Main(new[] { "run1", "", "false", root })));
         }
 
         [Fact]
@@ -162,7 +164,7 @@ namespace EndingCompare
         }
 
         [Fact]
-        public void ByteComparisonToleranceAndShorterOldImage()
+        public void ByteComparisonToleranceAndSmallerOldImage()
         {
             string img1 = root + "new.png";
             string img2 = root + "old.png";
@@ -182,6 +184,15 @@ namespace EndingCompare
                 "#4", "#6", "#21", "#5", "#6", "#21", "#6", "#6", "#21", "splitEnd",
                 "splitStart", img2, "#3", "#24", "#1", "#0", "#21", "#2", "#6", "#21", "splitEnd"),
                 Output(() => Assert.False(Program.CompareImageFast1(img1, img2, null))));
+
+            // The old image is 2 pixels wide, an 8-byte stride: only pixels 0 and 1 of each row are
+            // compared, each row at its own stride.
+            Png(img2, 2, 3, Color.Red);
+            Png(img1, 8, 3, Color.Red, 1, 1, 7);
+            Assert.Equal(Lines("Image size are different.",
+                "splitStart", img1, "#3", "#24", "#2", "#3", "#3", "splitEnd",
+                "splitStart", img2, "#3", "#8", "#2", "#3", "#3", "splitEnd"),
+                Output(() => Assert.False(Program.CompareImageFast1(img1, img2, null, 0))));
         }
     }
 }
