@@ -21,13 +21,13 @@ namespace EndingCompare
             // automatically.
             string newDataPath = args[0];
             string oldDataPath = args[1];
-            string exitsInsert = args[2];
+            string useMergeTool = args[2];
             string dataPath = args[3];
 
-            PageFiles(newDataPath, oldDataPath, exitsInsert, dataPath);
+            PageFiles(newDataPath, oldDataPath, useMergeTool, dataPath);
         }
 
-        public static void PageFiles(string newDataPath, string oldDataPath, string exitsInsert, string dataPath)
+        public static void PageFiles(string newDataPath, string oldDataPath, string useMergeTool, string dataPath)
         {
             string basePath = Directory.GetCurrentDirectory();
             string[] dirs;
@@ -35,8 +35,8 @@ namespace EndingCompare
             string[] names;
             string[] files_new;
             string[] files_old;
-            string filenameOld;
-            string filenameNew;
+            string folderName;
+            string subfolderName;
             string filenameDiffNew;
             string oldDirPath = "";
 
@@ -73,31 +73,31 @@ namespace EndingCompare
                 return;
             }
 
-            DirectoryInfo[] layer1_2 = dir2.GetDirectories();
+            DirectoryInfo[] newFolders = dir2.GetDirectories();
 
             DirectoryInfo dir1 = new DirectoryInfo(oldDirPath);
-            DirectoryInfo[] layer1_1 = dir1.GetDirectories();
+            DirectoryInfo[] oldFolders = dir1.GetDirectories();
 
             Dictionary<string, string> dic1 = new Dictionary<string, string>();
             // Keys join the names with no separator, and Add throws on a duplicate key. This can
             // happen, for example, when different name splits concatenate to the same string.
-            foreach (DirectoryInfo layer0_1 in layer1_1)
+            foreach (DirectoryInfo oldFolder in oldFolders)
             {
-                dirs = layer0_1.FullName.Split(new char[] { Path.DirectorySeparatorChar });
+                dirs = oldFolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                 dirlen = dirs.Length;
-                names = layer0_1.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                filenameOld = names[dirlen - 1];
-                dic1.Add(filenameOld, filenameOld);
+                names = oldFolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
+                folderName = names[dirlen - 1];
+                dic1.Add(folderName, folderName);
 
-                foreach (DirectoryInfo layer1_1in in layer0_1.GetDirectories())
+                foreach (DirectoryInfo oldSubfolder in oldFolder.GetDirectories())
                 {
-                    dirs = layer1_1in.FullName.Split(new char[] { Path.DirectorySeparatorChar });
+                    dirs = oldSubfolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                     dirlen = dirs.Length;
-                    names = layer1_1in.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                    filenameNew = names[dirlen - 1];
-                    dic1.Add(filenameOld + filenameNew, filenameNew);
+                    names = oldSubfolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
+                    subfolderName = names[dirlen - 1];
+                    dic1.Add(folderName + subfolderName, subfolderName);
 
-                    foreach (FileInfo fi in layer1_1in.GetFiles())
+                    foreach (FileInfo fi in oldSubfolder.GetFiles())
                     {
                         dirs = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                         dirlen = dirs.Length;
@@ -117,31 +117,31 @@ namespace EndingCompare
                             fileExtensionOld.Equals(".png") ||
                             fileExtensionOld.Equals(".bmp"))
                         {
-                            dic1.Add(filenameOld + filenameNew + imageNameOld, imageNameOld);
+                            dic1.Add(folderName + subfolderName + imageNameOld, imageNameOld);
                         }
                     }
                 }
             }
 
-            foreach (DirectoryInfo layer0_2 in layer1_2)
+            foreach (DirectoryInfo newFolder in newFolders)
             {
-                dirs = layer0_2.FullName.Split(new char[] { Path.DirectorySeparatorChar });
+                dirs = newFolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                 dirlen = dirs.Length;
-                names = layer0_2.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                filenameOld = names[dirlen - 1];
+                names = newFolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
+                folderName = names[dirlen - 1];
 
-                if (dic1.ContainsKey(filenameOld) == true)
+                if (dic1.ContainsKey(folderName) == true)
                 {
-                    foreach (DirectoryInfo layer1_2in in layer0_2.GetDirectories())
+                    foreach (DirectoryInfo newSubfolder in newFolder.GetDirectories())
                     {
-                        dirs = layer1_2in.FullName.Split(new char[] { Path.DirectorySeparatorChar });
+                        dirs = newSubfolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                         dirlen = dirs.Length;
-                        names = layer1_2in.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                        filenameNew = names[dirlen - 1];
+                        names = newSubfolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
+                        subfolderName = names[dirlen - 1];
 
-                        if (dic1.ContainsKey(filenameOld + filenameNew) == true)
+                        if (dic1.ContainsKey(folderName + subfolderName) == true)
                         {
-                            foreach (FileInfo fi in layer1_2in.GetFiles())
+                            foreach (FileInfo fi in newSubfolder.GetFiles())
                             {
                                 dirs = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                                 dirlen = dirs.Length;
@@ -157,7 +157,7 @@ namespace EndingCompare
 
                             // A fresh listing is taken after the deletion pass, so deleted diff
                             // files are not visited.
-                            foreach (FileInfo fi in layer1_2in.GetFiles())
+                            foreach (FileInfo fi in newSubfolder.GetFiles())
                             {
                                 dirs = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                                 dirlen = dirs.Length;
@@ -166,7 +166,7 @@ namespace EndingCompare
 
                                 // An image is compared only when the old run has the same folder,
                                 // subfolder and file name.
-                                if (dic1.ContainsKey(filenameOld + filenameNew + imageNameNew) == true)
+                                if (dic1.ContainsKey(folderName + subfolderName + imageNameNew) == true)
                                 {
                                     //比較対象のファイルパスの設定を行う
                                     //比較の対象は下記４つとなる
@@ -187,7 +187,7 @@ namespace EndingCompare
                                     bool bResult;
                                     // Only the exact string "true" selects the merge-tool
                                     // comparison. Any other value uses the byte comparison.
-                                    if(exitsInsert == "true"){
+                                    if(useMergeTool == "true"){
                                         bResult = CompareImageFast2(strNewFilePath, strOldFilePath, filenameDiffNew, strDiffOldFilePath);
                                     } else {
                                         bResult = CompareImageFast1(strNewFilePath, strOldFilePath, filenameDiffNew);
