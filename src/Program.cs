@@ -29,12 +29,8 @@ namespace EndingCompare
 
         public static void PageFiles(string newDataPath, string oldDataPath, string useMergeTool, string dataPath)
         {
-            string basePath = Directory.GetCurrentDirectory();
             string[] dirs;
             int dirlen;
-            string[] names;
-            string[] files_new;
-            string[] files_old;
             string folderName;
             string subfolderName;
             string filenameDiffNew;
@@ -57,7 +53,7 @@ namespace EndingCompare
                         dirs = oldDirPath.Split(new char[] { Path.DirectorySeparatorChar });
 
                         dirlen = dirs.Length;
-                        oldDataPath = oldDirPath.Split(new char[] { Path.DirectorySeparatorChar })[dirlen - 1];
+                        oldDataPath = dirs[dirlen - 1];
                     }
                 }
             }
@@ -85,24 +81,21 @@ namespace EndingCompare
             {
                 dirs = oldFolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                 dirlen = dirs.Length;
-                names = oldFolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                folderName = names[dirlen - 1];
+                folderName = dirs[dirlen - 1];
                 dic1.Add(folderName, folderName);
 
                 foreach (DirectoryInfo oldSubfolder in oldFolder.GetDirectories())
                 {
                     dirs = oldSubfolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                     dirlen = dirs.Length;
-                    names = oldSubfolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                    subfolderName = names[dirlen - 1];
+                    subfolderName = dirs[dirlen - 1];
                     dic1.Add(folderName + subfolderName, subfolderName);
 
                     foreach (FileInfo fi in oldSubfolder.GetFiles())
                     {
                         dirs = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                         dirlen = dirs.Length;
-                        files_old = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                        string imageNameOld = files_old[dirlen - 1];
+                        string imageNameOld = dirs[dirlen - 1];
                         string fileExtensionOld = fi.Extension.ToLower();
 
                         //*_diff.png、*_diff.jpgは削除する
@@ -127,8 +120,7 @@ namespace EndingCompare
             {
                 dirs = newFolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                 dirlen = dirs.Length;
-                names = newFolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                folderName = names[dirlen - 1];
+                folderName = dirs[dirlen - 1];
 
                 if (dic1.ContainsKey(folderName) == true)
                 {
@@ -136,8 +128,7 @@ namespace EndingCompare
                     {
                         dirs = newSubfolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                         dirlen = dirs.Length;
-                        names = newSubfolder.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                        subfolderName = names[dirlen - 1];
+                        subfolderName = dirs[dirlen - 1];
 
                         if (dic1.ContainsKey(folderName + subfolderName) == true)
                         {
@@ -145,8 +136,7 @@ namespace EndingCompare
                             {
                                 dirs = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                                 dirlen = dirs.Length;
-                                files_new = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                                string imageNameNew = files_new[dirlen - 1];
+                                string imageNameNew = dirs[dirlen - 1];
 
                                 //*_diff.png、*_diff.jpgは削除する
                                 if (imageNameNew.Contains("_diff"))
@@ -161,8 +151,7 @@ namespace EndingCompare
                             {
                                 dirs = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
                                 dirlen = dirs.Length;
-                                files_new = fi.FullName.Split(new char[] { Path.DirectorySeparatorChar });
-                                string imageNameNew = files_new[dirlen - 1];
+                                string imageNameNew = dirs[dirlen - 1];
 
                                 // An image is compared only when the old run has the same folder,
                                 // subfolder and file name.
@@ -292,7 +281,6 @@ namespace EndingCompare
                 BitmapData bmpData1 = b1.LockBits(new Rectangle(0, 0, width1, height1), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
                 BitmapData bmpData2 = b2.LockBits(new Rectangle(0, 0, width2, height2), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
-                Color markColor = Color.Red;
                 int diffNum = 0;
                 IntPtr ptr1 = bmpData1.Scan0;
                 int bytes1 = bmpData1.Stride * height1;
@@ -475,7 +463,6 @@ namespace EndingCompare
                 BitmapData bmpData1 = b1.LockBits(new Rectangle(0, 0, width1, height1), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
                 BitmapData bmpData2 = b2.LockBits(new Rectangle(0, 0, width2, height2), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
-                Color markColor = Color.Red;
 
                 int diffNum = 0;
                 IntPtr ptr1 = bmpData1.Scan0;
