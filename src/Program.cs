@@ -319,10 +319,10 @@ namespace EndingCompare
                         break;
                 }
                 byte[] BGRValues1 = new byte[bytes1];
-                System.Runtime.InteropServices.Marshal.Copy(ptr1, BGRValues1, 0, bmpData1.Stride * height1);
+                Marshal.Copy(ptr1, BGRValues1, 0, bmpData1.Stride * height1);
                 IntPtr ptr2 = bmpData2.Scan0;
                 byte[] BGRValues2 = new byte[bytes2];
-                System.Runtime.InteropServices.Marshal.Copy(ptr2, BGRValues2, 0, bmpData2.Stride * height2);
+                Marshal.Copy(ptr2, BGRValues2, 0, bmpData2.Stride * height2);
                 b1.UnlockBits(bmpData1);
                 b2.UnlockBits(bmpData2);
                 b1.Dispose();
@@ -499,10 +499,10 @@ namespace EndingCompare
                         break;
                 }
                 byte[] BGRValues1 = new byte[bytes1];
-                System.Runtime.InteropServices.Marshal.Copy(ptr1, BGRValues1, 0, bmpData1.Stride * height1);
+                Marshal.Copy(ptr1, BGRValues1, 0, bmpData1.Stride * height1);
                 IntPtr ptr2 = bmpData2.Scan0;
                 byte[] BGRValues2 = new byte[bytes2];
-                System.Runtime.InteropServices.Marshal.Copy(ptr2, BGRValues2, 0, bmpData2.Stride * height2);
+                Marshal.Copy(ptr2, BGRValues2, 0, bmpData2.Stride * height2);
 
                 // Copies the buffers back, unlocks and disposes of both bitmaps once they are read.
                 Marshal.Copy(BGRValues1, 0, ptr1, bmpData1.Stride * height1);
@@ -585,7 +585,7 @@ namespace EndingCompare
                     // Deletes any earlier report before the run, so a leftover file is not parsed
                     // as this run's result.
                     File.Delete(xmlPath);
-                    Process p = System.Diagnostics.Process.Start("D:/merge/Merge.exe");
+                    Process p = Process.Start("D:/merge/Merge.exe");
                     Thread.Sleep(3000);
                     SendKeys.SendWait("{TAB}");
                     SendKeys.SendWait("{TAB}");
@@ -622,7 +622,7 @@ namespace EndingCompare
                     XmlDocument doc = new XmlDocument();
                     // With no resolver, loading the report fetches no external DTDs or entities.
                     doc.XmlResolver = null;
-                    doc.Load(desktopPath + "\\FileComparisonReport.xml");
+                    doc.Load(xmlPath);
                     XmlElement root = doc.DocumentElement;
                     foreach (XmlElement node in root)
                     {
