@@ -327,7 +327,7 @@ namespace EndingCompare
                 b2.UnlockBits(bmpData2);
                 b1.Dispose();
                 b2.Dispose();
-                bool A = false;
+                bool rowDiffers = false;
                 int split_start = 1;
                 int split_end = 1;
                 List<int> diffList1 = new List<int>();
@@ -354,7 +354,7 @@ namespace EndingCompare
                             BGRValues1[y * bmpData1.Stride + x + 2] != BGRValues2[y * bmpData2.Stride + x + 2])
                         {
                             diffNum++;
-                            A = true;
+                            rowDiffers = true;
                             // A split_start of 1 means no difference has been recorded yet in this
                             // row. x is always a multiple of 3, so a real match never sets it to
                             // 1.
@@ -366,7 +366,7 @@ namespace EndingCompare
                         }
                     }
 
-                    if (A == true)
+                    if (rowDiffers == true)
                     {
                         // Each differing row adds a triple: the 1-based row number, then the first
                         // and last differing byte offsets. Both lists receive the same triple.
@@ -376,7 +376,7 @@ namespace EndingCompare
                         diffList2.Add(y + 1);
                         diffList2.Add(split_start);
                         diffList2.Add(split_end);
-                        A = false;
+                        rowDiffers = false;
                         split_start = 1;
                     }
                 }
