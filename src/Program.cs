@@ -463,7 +463,6 @@ namespace EndingCompare
                 BitmapData bmpData1 = b1.LockBits(new Rectangle(0, 0, width1, height1), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
                 BitmapData bmpData2 = b2.LockBits(new Rectangle(0, 0, width2, height2), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
-
                 int diffNum = 0;
                 IntPtr ptr1 = bmpData1.Scan0;
                 int bytes1 = bmpData1.Stride * height1;
